@@ -47,6 +47,7 @@ namespace AppLife_Update_Test
                 // ChainedUpdateIndex is zero-based: index 0 of 3 shows "Applying Update 1 of 3".
                 this.Text = string.Format("Applying Update {0} of {1}", context.ChainedUpdateIndex + 1, context.ChainedUpdateCount);
             }
+            cancelSimpleButton.Visible = true;
             this.Show();
         }
 

@@ -111,6 +111,26 @@ namespace UpdateUI.Tests
         }
 
         [Fact]
+        public void CancelButtonRequestsCancelThenCloses()
+        {
+            using (var form = Open(0, 1))
+            {
+                IUpdateUI ui = form;
+                int cancels = 0;
+                ui.RequestCancel += delegate { cancels++; };
+
+                FindButton(form, "Cancel").PerformClick();
+                Assert.Equal(1, cancels);
+                Assert.True(form.Visible);
+
+                ui.Finish(UpdateResult.Cancelled, "cancelled", null);
+                FindButton(form, "Close").PerformClick();
+                Assert.Equal(1, cancels);
+                Assert.False(form.Visible);
+            }
+        }
+
+        [Fact]
         public void CloseIsRefusedUntilFinish()
         {
             using (var form = Open(0, 1))

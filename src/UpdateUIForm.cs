@@ -129,7 +129,6 @@ namespace AppLife_Update_Test
             {
                 case UpdateResult.Success:
                     this.Text = "Update Finished";
-                    LeaveUpdateFailedNotice();
                     break;
                 case UpdateResult.Cancelled:
                     this.Text = "Update Cancelled";

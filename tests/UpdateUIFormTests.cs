@@ -91,7 +91,7 @@ namespace UpdateUI.Tests
         }
 
         [Theory]
-        [InlineData(UpdateResult.Success, "Update Finished", true)]
+        [InlineData(UpdateResult.Success, "Update Finished", false)]
         [InlineData(UpdateResult.Cancelled, "Update Cancelled", false)]
         [InlineData(UpdateResult.Failed, "Update Failed", true)]
         public void FinishShowsTheResult(UpdateResult result, string title, bool leavesNotice)

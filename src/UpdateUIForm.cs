@@ -195,13 +195,12 @@ namespace AppLife_Update_Test
         }
 
 
-        private void pauseSimpleButton_Click(object sender, EventArgs e)
+        private void printSimpleButton_Click(object sender, EventArgs e)
         {
-            // Wired to the print button in InitializeComponent.
             detailHtmlBrowser.ShowPrintDialog();
         }
 
-        private void resumeSimpleButton_Click(object sender, EventArgs e)
+        private void saveSimpleButton_Click(object sender, EventArgs e)
         {
             if (saveFileDialog1.ShowDialog() == DialogResult.OK)
             {
@@ -276,7 +275,7 @@ namespace AppLife_Update_Test
             this.saveSimpleButton.TabIndex = 10;
             this.saveSimpleButton.Text = "Save Update Info...";
             this.saveSimpleButton.Visible = false;
-            this.saveSimpleButton.Click += new System.EventHandler(this.resumeSimpleButton_Click);
+            this.saveSimpleButton.Click += new System.EventHandler(this.saveSimpleButton_Click);
             // 
             // printSimpleButton
             // 
@@ -286,7 +285,7 @@ namespace AppLife_Update_Test
             this.printSimpleButton.TabIndex = 7;
             this.printSimpleButton.Text = "Print Update Info...";
             this.printSimpleButton.Visible = false;
-            this.printSimpleButton.Click += new System.EventHandler(this.pauseSimpleButton_Click);
+            this.printSimpleButton.Click += new System.EventHandler(this.printSimpleButton_Click);
             // 
             // cancelSimpleButton
             // 

@@ -323,7 +323,7 @@ namespace AppLife_Update_Test
 
         #endregion
 
-        #region IUpdaterUI Members
+        #region IUpdateUI Members
 
         void IUpdateUI.Close()
         {
